@@ -1,0 +1,7 @@
+namespace Common.Models
+{
+    public class ArchiverAuthenticationPacket
+    {
+        public string message { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Common.Models
+{
+    public class AudioPacket
+    {
+        public AudioPacket(ulong session, ulong sender, byte[] decompressedAudio, ulong seqId, ulong t, int enc)
+        {
+            Audio = decompressedAudio;
+            SenderId = sender;
+            SessionId = session;
+            SequenceId = seqId;
+            Time=t;
+            IsEncrypted = enc == 1;
+        }
+
+        public byte[] Audio { get; set; }
+        public ulong SessionId { get; set; }
+        public ulong SenderId { get; set; }
+        public ulong SequenceId { get; set; }
+        public ulong Time { get; set; }
+
+        public bool IsEncrypted { get; set; }
+    }
+}

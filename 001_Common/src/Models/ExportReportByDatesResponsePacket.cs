@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Common.Models
+{
+    public class ExportReportByDatesResponsePacket : ResponsePacket
+    {
+        public List<ExportedBurstInfo> burst_info { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Common.Models
+{
+    public class Language
+    {
+        public string Lang { get; set; }
+        public string Code { get; set; }
+        public Language(string lang, string c)
+        {
+            this.Lang = lang;
+            this.Code = c;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Models
+{
+    public class ServerPromptResponsePacket : ResponsePacket
+    {
+        public PROMPT prompt { get; set; }
+    }
+}
