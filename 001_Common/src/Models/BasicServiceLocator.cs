@@ -13,7 +13,7 @@ namespace Common.Models
             XmlConfigurator.Configure();
         }
 
-        public object GetService<T>() where T : class
+        public T GetService<T>() where T : class
         {
             var resolvedService = ServiceLocator.Current.TryResolve<T>();
             if(resolvedService != null) return resolvedService;
