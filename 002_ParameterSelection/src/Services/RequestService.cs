@@ -65,6 +65,7 @@ namespace ParameterSelection.Services
         private void Retry(string new_token)
         {
             lastPacket.UpdateToken(new_token);
+            lastPacket.UpdateField(FIELDS.SEQUENCE, sequence_id);
             ExecuteRequest(lastPacket);
         }
 
