@@ -1,7 +1,7 @@
 /*
  * Holds server responses in a thread-safe blocking queue: producers call Insert, and a consumer
  * calls Pop, which waits until an item arrives. When WindowClosed fires, the queue is marked
- * complete and then disposed.
+ * complete, which releases a consumer waiting in Pop.
  */
 using System.Collections.Concurrent;
 using System.Composition;
@@ -47,9 +47,9 @@ namespace Common.Services
         
         private void Dispose()
         {
-            // Set before disposal so that consumers polling IsCompleted can stop.
+            // Set first so that consumers polling IsCompleted can stop.
             _complete = true;
-            _taskQueue.Dispose();
+            _taskQueue.CompleteAdding();
         }
     }
 }
