@@ -41,6 +41,25 @@ namespace Tests
         }
 
         [Fact]
+        public void PrivateEmergencyIsAskedForAsPrivateGroup()
+        {
+            var packet = new BurstsBySessionRecordRequestPacket();
+            packet.SetSessionType(SESSION_TYPE.PRIVATE_EMERGENCY);
+
+            Assert.Equal((int)SESSION_TYPE.PRIVATE_GROUP, (int)JObject.Parse(packet.Print())["type"]);
+        }
+
+        [Fact]
+        public void OneToOneSessionIsNamedAfterItsTalkers()
+        {
+            _client.Storage.SaveUsers(new System.Collections.Generic.List<User> { new User { user_id = 102, user_name = "bob" }, new User { user_id = 103, user_name = "carol" } }, false);
+
+            Assert.Equal("carol", new BasicSessionInfo { session_type = SESSION_TYPE.ONE_TO_ONE, receiver_id = 103, session_name = "----" }.session_name);
+            Assert.Equal("bob <--> carol", new BasicSessionInfo { session_type = SESSION_TYPE.ONE_TO_ONE, sender_id = 102, receiver_id = 103, session_name = "x" }.session_name);
+            Assert.Equal("Dispatch", new BasicSessionInfo { session_type = SESSION_TYPE.GROUP, session_name = "Dispatch" }.session_name);
+        }
+
+        [Fact]
         public void RequestPacketMissingAFieldIsRefused()
         {
             var packet = new SessionsByDatesRequestPacket();

@@ -176,6 +176,16 @@ namespace Tests
         }
 
         [Fact]
+        public void DownloadOfASpanWithoutAudioFails()
+        {
+            var burst = new Burst { talker_name = "bob", time_start = Dec17, time_end = Dec17 + 1000 };
+
+            _client.Export<IDownloadService>().DownloadAudio(Dispatch(), burst);
+
+            Assert.True(_client.Notifications.Saw("fail: " + Resources.msg_download_fail));
+        }
+
+        [Fact]
         public void DownloadOfSelectedBurstsWithNoneSelectedSaysSo()
         {
             _client.Export<IDownloadService>().DownloadOnlySelectedAudio(Dispatch(), new ObservableCollection<Burst> { new Burst() });
