@@ -179,9 +179,23 @@ namespace RecordingsServer
             }
         }
 
+        /* Answers one request; one that can't be answered gets status error. */
         private void Handle(byte[] bytes, string client, Action<byte[]> send)
         {
-            var request = JObject.Parse(Encoding.UTF8.GetString(bytes));
+            JObject request = null;
+            try
+            {
+                request = JObject.Parse(Encoding.UTF8.GetString(bytes));
+                Answer(request, client, send);
+            }
+            catch (Exception e) when (!(e is IOException))
+            {
+                SendControl(send, new JObject { ["command"] = request?["command"], ["status"] = Error, ["sequence_id"] = request?["sequence_id"] });
+            }
+        }
+
+        private void Answer(JObject request, string client, Action<byte[]> send)
+        {
             int command = (int)request["command"];
             var reply = new JObject { ["command"] = command, ["status"] = Success, ["sequence_id"] = request["sequence_id"] };
             ulong start = (ulong?)request["time_start"] ?? 0, end = (ulong?)request["time_end"] ?? 0;
