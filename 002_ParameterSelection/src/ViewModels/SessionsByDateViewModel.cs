@@ -190,6 +190,7 @@ namespace ParameterSelection.ViewModels
                 switch (packet)
                 {
                     case AllSessionsResponsePacket all when packet.command == APICommands.GET_ALL_SESSIONS:
+                        if (PacketHandler.HandleErrors(all.status, null, null)) return;
                         _storage.SaveUsers(all.talkers, all.AddData());
                         if (all.LastChunk()) Users = new ObservableCollection<User>(_storage.GetUsers());
                         break;
