@@ -123,11 +123,12 @@ namespace Common.Services
         {
             try
             {
+                bool tcp = _storage.GetConnectionType() == 1;
                 _socket?.Close();
-                _socket = _storage.GetConnectionType() == 1
+                _socket = tcp
                     ? new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
                     : new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                _socket.Connect(_storage.GetServerIp(), _storage.GetConnectionType() == 1 ? _storage.GetTCPPort() : _storage.GetPort());
+                _socket.Connect(_storage.GetServerIp(), tcp ? _storage.GetTCPPort() : _storage.GetPort());
                 _logger.Info("<connected><" + ConnectionTypeString() + ">");
                 return true;
             }
