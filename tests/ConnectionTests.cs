@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -56,6 +57,7 @@ namespace Tests
             return packet;
         }
 
+        /* Plays the span; its audio must come at the pace it plays, with no "no more audio" reply after it. */
         private byte[] PlayedAudio(Session session, ulong start, ulong end)
         {
             var ended = new ManualResetEventSlim();
@@ -64,9 +66,11 @@ namespace Tests
                 if (p.command == APICommands.PLAY_AUDIO && p.RequestFailed()) ended.Set();
             });
             int bytes = 0;
+            var clock = Stopwatch.StartNew();
             var packets = _client.Collect<AudioReceived, AudioPacket>(() => _client.Export<IStreamerService>().RequestAudio(Stream(session, start, end)),
                 p => p.SessionId == session.SessionId, p => (bytes += p.Audio.Length) >= (int)(end - start) * 16);
-            Assert.True(ended.Wait(10000), "no end of stream");
+            Assert.InRange(clock.ElapsedMilliseconds, (long)(end - start) * 8 / 10, (long)(end - start) * 2);
+            Assert.False(ended.Wait(500), "no more audio in a span that has audio");
             return packets.SelectMany(p => p.Audio).ToArray();
         }
 
@@ -140,9 +144,18 @@ namespace Tests
         }
 
         [Fact]
-        public void StreamedAudioIsTheBurstsPcmThenTheEndOfStream()
+        public void StreamedAudioIsTheBurstsPcmAtThePaceItPlays()
         {
             Assert.Equal(Server.Tone(101, DispatchStart, DispatchStart, DispatchStart + 2000), PlayedAudio(Dispatch(), DispatchStart, DispatchStart + 2000));
+        }
+
+        [Fact]
+        public void ASpanBetweenBurstsGetsNoMoreAudio()
+        {
+            var reply = Reply<BurstsStreamResponsePacket>(() => _client.Export<IStreamerService>().RequestAudio(Stream(Dispatch(), DispatchStart + 2000, DispatchStart + 3000)),
+                APICommands.PLAY_AUDIO);
+
+            Assert.True(reply.RequestFailed());
         }
 
         [Fact]

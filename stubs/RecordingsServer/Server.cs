@@ -245,9 +245,9 @@ namespace RecordingsServer
                     Func<bool> current = () => { lock (_streams) return _streams[client] == generation; };
                     Task.Run(() =>
                     {
-                        SendAudio(send, Audio, session, start, end, current, 25);
+                        if (SendAudio(send, Audio, session, start, end, current, PacketMs) || !current()) return;
                         reply["status"] = Failed;
-                        if (current()) SendControl(send, reply);
+                        SendControl(send, reply);
                     });
                     break;
                 case DownloadBurst:
