@@ -50,8 +50,10 @@ namespace Tests
         }
 
         [Fact]
-        public void OneToOneSessionIsNamedAfterItsTalkers()
+        public void OneToOneSessionIsNamedAfterItsTalkersIdsUntilUsersAreSynced()
         {
+            Assert.Equal("102 <--> 103", new BasicSessionInfo { session_type = SESSION_TYPE.ONE_TO_ONE, sender_id = 102, receiver_id = 103, session_name = "x" }.session_name);
+
             _client.Storage.SaveUsers(new System.Collections.Generic.List<User> { new User { user_id = 102, user_name = "bob" }, new User { user_id = 103, user_name = "carol" } }, false);
 
             Assert.Equal("carol", new BasicSessionInfo { session_type = SESSION_TYPE.ONE_TO_ONE, receiver_id = 103, session_name = "----" }.session_name);

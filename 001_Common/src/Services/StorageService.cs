@@ -4,8 +4,8 @@
  * file once and writes defaults back for absent keys. Each setter updates its field, then rereads,
  * edits and rewrites the whole file, logging failures instead of throwing them. Alongside this it
  * caches session lists, session and user names, session priorities, versions, the archiver address
- * and key data, which other services push in and read back. Name lookups depend on SaveUsers
- * having filled the user set first.
+ * and key data, which other services push in and read back. Name lookups give an id's number
+ * until SaveUsers has filled the user set.
  */
 using System;
 using System.Collections.Generic;
@@ -484,10 +484,11 @@ namespace Common.Services
         }
 
         /// <summary>
-        /// Scans the user set linearly, comparing ids.
+        /// Scans the user set linearly, comparing ids. Before the first SaveUsers no id is in it.
         /// </summary>
         public bool ContainsUser(ulong userId)
         {
+            if (_users == null) return false;
             foreach (User user in _users)
             {
                 if (userId == user.user_id)
