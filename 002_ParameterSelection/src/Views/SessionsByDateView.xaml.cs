@@ -123,11 +123,13 @@ namespace ParameterSelection.Views
         private void PriorityComboBoxName_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ClearSearchChannelNameTxtBox();
+            SearchNameText_OnTyping(null, null);
         }
 
         private void TypeComboBoxName_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ClearSearchChannelNameTxtBox();
+            SearchNameText_OnTyping(null, null);
         }
 
         private void ExportReportBtn_Click(object sender, RoutedEventArgs e)
