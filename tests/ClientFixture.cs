@@ -23,7 +23,7 @@ namespace Tests
     /// </summary>
     public sealed class ClientFixture : IDisposable
     {
-        public readonly Server Server;
+        public Server Server;
         public readonly CompositionHost Host;
         public readonly IEventAggregator Events;
         public readonly IStorageService Storage;

@@ -88,6 +88,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TcpStartedWhileTheServerIsDownLogsInOnceItIsUp()
+        {
+            int udpPort = _client.Server.UdpPort, tcpPort = _client.Server.TcpPort, archiverPort = _client.Server.ArchiverPort;
+            _client.Storage.SetConnectionType(1);
+            _client.Socket.StopService();
+            _client.Server.Dispose();
+
+            Assert.False(_client.Socket.StartService());
+            _client.Next<SocketServiceConnected, string>(() =>
+            {
+                _client.Server = new Server("recordings.json", udpPort, tcpPort, archiverPort);
+                _client.Server.Start();
+            });
+
+            Reconnect(0);
+        }
+
+        [Fact]
         public void WrongPasswordComesBackAsWarnUser()
         {
             _client.Storage.SetPassword("wrong");

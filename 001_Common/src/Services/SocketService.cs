@@ -43,11 +43,11 @@ namespace Common.Services
         public bool StartService()
         {
             _running = true;
-            if (!Connect()) return false;
+            bool connected = Connect();
             _receiveThread = new Thread(BeginReceive) { IsBackground = true };
             _receiveThread.Start();
-            Login();
-            return true;
+            if (connected) Login();
+            return connected;
         }
 
         public void StopService()
