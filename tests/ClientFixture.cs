@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Composition;
 using System.Composition.Hosting;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using Common;
 using Common.Interfaces;
 using Common.Services;
@@ -44,8 +46,12 @@ namespace Tests
             Host.GetExport<IResponseService>();
             Socket = Host.GetExport<ISocketService>();
             var requests = Host.GetExport<IRequestService>();
-            // As the player view model does on HideViewsSendRequest.
-            Events.GetEvent<HideViewsSendRequest>().Subscribe(request => requests.SendPacket(request.Item1));
+            // As the player view model does on HideViewsSendRequest: it sends half a second later, after the request is pending.
+            Events.GetEvent<HideViewsSendRequest>().Subscribe(request => Task.Run(() =>
+            {
+                Thread.Sleep(500);
+                requests.SendPacket(request.Item1);
+            }));
             Next<SocketServiceConnected, string>(() => Socket.StartService());
         }
 
