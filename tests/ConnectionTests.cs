@@ -159,6 +159,9 @@ namespace Tests
             Assert.Equal(new[] { "alice", "bob", "alice" }, reply.bursts.Select(b => b.talker_name));
             Assert.Equal(DispatchStart, reply.bursts[0].time_start);
             Assert.Equal("dispatch_20261217.rec", reply.filename);
+            var sorted = reply.bursts.Concat(reply.bursts).Reverse().ToList();
+            sorted.Sort();
+            Assert.Equal(sorted.Select(b => b.time_start).OrderBy(t => t), sorted.Select(b => b.time_start));
         }
 
         [Fact]

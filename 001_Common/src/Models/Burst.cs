@@ -89,9 +89,7 @@ namespace Common.Models
 
         public int CompareTo(Burst other)
         {
-            if (this.time_start > other.time_start)
-                return 1;
-            return 0;
+            return this.time_start.CompareTo(other.time_start);
         }
 
         protected override void InitializeCommands() { }
