@@ -101,14 +101,14 @@ namespace Common.Models
         /// <param name="password">String to encrypt</param>
         public unsafe void Encrypt(string password)
         {
-            IntPtr unmanagedStream = Marshal.AllocHGlobal(password.Length);
-            Marshal.Copy("mypassword".ToArray(), 0, unmanagedStream, password.Length);
+            IntPtr unmanagedStream = Marshal.StringToHGlobalAnsi(password);
             byte[] bytesOutput = new byte[100]; //estimated
             fixed (byte* Bptr = bytesOutput)
             {
                 PacketHandlerDLL.encrypt(unmanagedStream, Bptr);
                 string str = System.Text.Encoding.Default.GetString(bytesOutput);
             }
+            Marshal.FreeHGlobal(unmanagedStream);
         }
     }
 }
