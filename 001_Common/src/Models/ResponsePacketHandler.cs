@@ -97,8 +97,8 @@ namespace Common.Models
                     return true;
                 case status.failed:
                     _eventService.GetEvent<CompletedRequest>();
-                    if (serverError == null) _errorHandler.NoDataError();
-                    else serverError();
+                    if (requestFailed == null) _errorHandler.NoDataError();
+                    else requestFailed();
                     return true;
             }
             return false;
