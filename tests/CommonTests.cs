@@ -127,6 +127,20 @@ namespace Tests
             Assert.DoesNotContain("secret", File.ReadAllText("testhost.ini"));
             reread.SetPassword("alice-pass");
             reread.SetIsSaveMultifile(true);
+
+            var saved = File.ReadAllText("testhost.ini");
+            File.WriteAllText("testhost.ini", "[Settings]\nserverPort = abc\nsaveMultifile = False\naudioPath = " + _client.AudioFolder + "\n");
+            try
+            {
+                var unparsed = new StorageService();
+                Assert.Equal(6670, unparsed.GetPort());
+                Assert.False(unparsed.GetIsSaveMultifile());
+                Assert.True(unparsed.GetIsSaveSingleFile());
+            }
+            finally
+            {
+                File.WriteAllText("testhost.ini", saved);
+            }
         }
 
         [Fact]

@@ -170,9 +170,9 @@ namespace Common.Services
 
         /// <summary>
         /// Reads each Settings key. An absent key gets a default, which is stored in its field and
-        /// written back at once, so the whole file is rewritten once per missing key. Any
-        /// exception, such as int.Parse meeting non-numeric text, is logged and ends loading.
-        /// Fields not yet reached keep their type defaults.
+        /// written back at once, so the whole file is rewritten once per missing key. A numeric or
+        /// boolean value that doesn't parse counts as absent. Any other exception is logged and
+        /// ends loading; fields not yet reached keep their type defaults.
         /// </summary>
         private void InitializeUserSettings()
         {
@@ -208,7 +208,8 @@ namespace Common.Services
                 var connectionType = data["Settings"]["connectionType"];
 
                 // For IP, user name and password, only null counts as absent and an empty value is
-                // kept. The numeric and boolean keys below fall back to defaults on null or empty.
+                // kept. The numeric and boolean keys below fall back to defaults on null, empty or
+                // unparseable text.
                 if (IP != null)
                 {
                     _ip = IP;
@@ -231,11 +232,9 @@ namespace Common.Services
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (Port != null && Port.Length != 0)
+                if (int.TryParse(Port, out int port))
                 {
-                    // int.Parse throws on text such as "abc", which ends loading through the catch
-                    // below.
-                    _port = int.Parse(Port);
+                    _port = port;
                 }
                 else
                 {
@@ -244,9 +243,9 @@ namespace Common.Services
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (TCPport != null && TCPport.Length != 0)
+                if (int.TryParse(TCPport, out int tcpPort))
                 {
-                    _tcpport = int.Parse(TCPport);
+                    _tcpport = tcpPort;
                 }
                 else
                 {
@@ -268,9 +267,9 @@ namespace Common.Services
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (remember != null && remember.Length != 0)
+                if (bool.TryParse(remember, out bool rememberPassword))
                 {
-                    _rememberPassword = bool.Parse(remember);
+                    _rememberPassword = rememberPassword;
                 }
                 else
                 {
@@ -293,9 +292,9 @@ namespace Common.Services
                 // The two save flags are kept as opposites. When both keys are absent, this block
                 // sets multi to true and single to false. The next block then writes single false
                 // and multi true again, so multi-file saving ends up on.
-                if (saveMulti != null && saveMulti.Length != 0)
+                if (bool.TryParse(saveMulti, out bool saveMultifile))
                 {
-                    _saveMultifile = bool.Parse(saveMulti);
+                    _saveMultifile = saveMultifile;
                 }
                 else
                 {
@@ -306,22 +305,22 @@ namespace Common.Services
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (saveSingle != null && saveSingle.Length != 0)
+                if (bool.TryParse(saveSingle, out bool saveSingleFile))
                 {
-                    _saveSingleFile = bool.Parse(saveSingle);
+                    _saveSingleFile = saveSingleFile;
                 }
                 else
                 {
-                    _saveSingleFile = false;
+                    _saveSingleFile = !_saveMultifile;
                     _saveMultifile = !_saveSingleFile;
                     data["Settings"]["saveSingleFile"] = _saveSingleFile.ToString();
                     data["Settings"]["saveMultifile"] = _saveMultifile.ToString();
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (saveRecordings != null && saveRecordings.Length != 0)
+                if (bool.TryParse(saveRecordings, out bool isSaveRecordings))
                 {
-                    _saveRecordings = bool.Parse(saveRecordings);
+                    _saveRecordings = isSaveRecordings;
                 }
                 else
                 {
@@ -330,9 +329,9 @@ namespace Common.Services
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (timeout != null && timeout.Length != 0)
+                if (int.TryParse(timeout, out int serverTimeout))
                 {
-                    _serverTimeout = int.Parse(timeout);
+                    _serverTimeout = serverTimeout;
                 }
                 else
                 {
@@ -341,9 +340,9 @@ namespace Common.Services
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (connectionType != null && connectionType.Length != 0)
+                if (int.TryParse(connectionType, out int connection))
                 {
-                    _connectionType = int.Parse(connectionType);
+                    _connectionType = connection;
                 }
                 else
                 {
@@ -352,9 +351,9 @@ namespace Common.Services
                     _parser.WriteFile(product + ".ini", data);
                 }
 
-                if (playbackVolume != null && playbackVolume.Length != 0)
+                if (int.TryParse(playbackVolume, out int playbackVol))
                 {
-                    _playbackVol = int.Parse(playbackVolume);
+                    _playbackVol = playbackVol;
                 }
                 else
                 {
