@@ -1041,7 +1041,7 @@ namespace Common.Services
 
             if (Directory.Exists(logPath))
                 return logPath;
-            Logger.Info("Creating audio\u0008inary directory");
+            Logger.Info("Creating audio\\binary directory");
             Directory.CreateDirectory(logPath);
             return logPath;
         }
