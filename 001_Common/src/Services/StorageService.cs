@@ -312,7 +312,6 @@ namespace Common.Services
                 else
                 {
                     _saveSingleFile = !_saveMultifile;
-                    _saveMultifile = !_saveSingleFile;
                     data["Settings"]["saveSingleFile"] = _saveSingleFile.ToString();
                     data["Settings"]["saveMultifile"] = _saveMultifile.ToString();
                     _parser.WriteFile(product + ".ini", data);
