@@ -17,7 +17,7 @@ namespace Common.Models
         public ResponsePacketHandler()
         {
             log4net.Config.XmlConfigurator.Configure(); 
-            _errorHandler = (IErrorHandlerService)_serviceLocator.GetService<IErrorHandlerService>();
+            _errorHandler = _serviceLocator.GetService<IErrorHandlerService>();
             _eventService.GetEvent<PendingRequest>().Subscribe((sequence) =>
             {
                 _currentSequence = sequence;

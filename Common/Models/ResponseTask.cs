@@ -14,7 +14,7 @@ namespace Common.Models
     {
         public ResponseTask(byte[] bytes, int byteCount)
         {
-            _taskType = (TaskType)(int)BitConverter.ToUInt32(bytes, 0);
+            _taskType = (TaskType)BitConverter.ToUInt32(bytes, 0);
             _data = new byte[byteCount - 4];
             Array.Copy(bytes, 4, _data, 0, byteCount - 4);
         }

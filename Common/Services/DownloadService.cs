@@ -30,9 +30,9 @@ namespace Common.Services
         public DownloadService()
         {
             log4net.Config.XmlConfigurator.Configure();
-            _fileService = (IFileService)_serviceLocator.GetService<IFileService>();
-            _streamer = (IStreamerService)_serviceLocator.GetService<IStreamerService>();
-            _toastService = (INotificationService)_serviceLocator.GetService<INotificationService>();
+            _fileService = _serviceLocator.GetService<IFileService>();
+            _streamer = _serviceLocator.GetService<IStreamerService>();
+            _toastService = _serviceLocator.GetService<INotificationService>();
             _binaryPath = _storage.GetAudioBinaryPath();
 
             _downloadTasks = new Queue<(Session, Burst)>();

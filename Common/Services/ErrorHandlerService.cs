@@ -24,7 +24,7 @@ namespace Common.Services
         [ImportingConstructor]
         public ErrorHandlerService()
         {
-            _toastService = (INotificationService)_serviceLocator.GetService<INotificationService>();
+            _toastService = _serviceLocator.GetService<INotificationService>();
 
             _timer.Interval = TimeSpan.FromMinutes(_storage.GetServerTimeout());
             _timer.Tick += (s, e) =>

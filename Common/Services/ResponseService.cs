@@ -20,7 +20,7 @@ namespace Common.Services
         {
             log4net.Config.XmlConfigurator.Configure();
             
-            _taskService = (ITaskService)_serviceLocator.GetService<ITaskService>();
+            _taskService = _serviceLocator.GetService<ITaskService>();
             _dataPacketHandler = new ResponsePacketHandler();
             _audioPacketHandler = new AudioPacketHandler();
 

@@ -26,8 +26,8 @@ namespace ParameterSelection.Services
         [ImportingConstructor]
         public RequestService()
         {
-            _sender = (ISocketService)_serviceLocator.GetService<ISocketService>();
-            responseService = (IResponseService)_serviceLocator.GetService<IResponseService>();
+            _sender = _serviceLocator.GetService<ISocketService>();
+            responseService = _serviceLocator.GetService<IResponseService>();
             packetHandler = new ResponsePacketHandler();
 
             _eventService.GetEvent<TokenRefreshComplete>().Subscribe(Retry);

@@ -1468,7 +1468,7 @@ namespace Player.ViewModels
                         if (PreviousPositionTime < TimePositionStart)
                         {
                             Rect silenceRectangle =
-                                new Rect((double) TimePositionStart, 0, (double) TimePositionEnd, 20);
+                                new Rect(TimePositionStart, 0, TimePositionEnd, 20);
                             backgroundArea.Geometry = new RectangleGeometry(silenceRectangle);
                             _burstDrawings.Children.Add(backgroundArea);
                         }
@@ -1487,7 +1487,7 @@ namespace Player.ViewModels
                         TimePositionStart = burst.time_start - AudioStart;
                         TimePositionEnd = burst.duration;
                         PreviousWidth = TimePositionStart + TimePositionEnd;
-                        Rect rectangle = new Rect((double) TimePositionStart, 0, (double) TimePositionEnd, 20);
+                        Rect rectangle = new Rect(TimePositionStart, 0, TimePositionEnd, 20);
                         drawBurst.Geometry = new RectangleGeometry(rectangle);
                         _burstDrawings.Children.Add(drawBurst);
 
@@ -1514,8 +1514,8 @@ namespace Player.ViewModels
             List<Burst> dayBursts = new List<Burst>();
             foreach (Burst burst in Bursts)
             {
-                TimeSpan burstTS = TimeSpan.FromMilliseconds((double) Convert.ToInt64(burst.time_start));
-                TimeSpan currentTS = TimeSpan.FromMilliseconds((double) Convert.ToInt64(CurrentBurst.time_start));
+                TimeSpan burstTS = TimeSpan.FromMilliseconds(Convert.ToInt64(burst.time_start));
+                TimeSpan currentTS = TimeSpan.FromMilliseconds(Convert.ToInt64(CurrentBurst.time_start));
                 if (burstTS.Days == currentTS.Days)
                 {
                     dayBursts.Add(burst);

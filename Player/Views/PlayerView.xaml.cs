@@ -27,7 +27,6 @@ namespace Player.Views
 		{
 			if (bursts != null && bursts.SelectedItem != null)
 			{
-				DataGrid dataGrid = (DataGrid)bursts;
 				PlayerViewModel pvm = bursts.DataContext as PlayerViewModel;
                 if (pvm != null)
                 {
@@ -38,7 +37,7 @@ namespace Player.Views
                     }
                 }
 
-				dataGrid.ScrollIntoView(bursts.SelectedItem);
+				bursts.ScrollIntoView(bursts.SelectedItem);
 			}
 
 
