@@ -106,7 +106,6 @@ namespace Common.Models
             fixed (byte* Bptr = bytesOutput)
             {
                 PacketHandlerDLL.encrypt(unmanagedStream, Bptr);
-                string str = System.Text.Encoding.Default.GetString(bytesOutput);
             }
             Marshal.FreeHGlobal(unmanagedStream);
         }

@@ -19,8 +19,7 @@ namespace Common.Models
 
                 ICryptoTransform decryptor = myAes.CreateDecryptor(myAes.Key, myAes.IV);
 
-                byte[] decrpyted = decryptor.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
-                return decrpyted;
+                return decryptor.TransformFinalBlock(encryptedData, 0, encryptedData.Length);
             }
         }
 

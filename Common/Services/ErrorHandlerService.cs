@@ -92,8 +92,7 @@ namespace Common.Services
             });
 
             /* Global Error Handling. */
-            AppDomain currentDomain = AppDomain.CurrentDomain;
-            currentDomain.UnhandledException += new UnhandledExceptionEventHandler(ExceptionHandler);
+            AppDomain.CurrentDomain.UnhandledException += ExceptionHandler;
         }
 
         private void ExceptionHandler(object sender, UnhandledExceptionEventArgs e)

@@ -84,8 +84,7 @@ namespace Common.Services
 
         private string FormatDate(ulong time)
         {
-            double d = Double.Parse(time.ToString());
-            TimeSpan t = TimeSpan.FromMilliseconds(d);
+            TimeSpan t = TimeSpan.FromMilliseconds(time);
             DateTime date = new DateTime(1970, 1, 1) + t;
             return date.ToLocalTime().ToString("dd-MM-yyyy_HH-mm-ss-fff");
         }

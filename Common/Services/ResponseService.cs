@@ -40,8 +40,7 @@ namespace Common.Services
 
         public void BeginServiceThread()
         {
-            Thread _serviceThread = new Thread(BeginService);
-            _serviceThread.Start();
+            new Thread(BeginService).Start();
         }
 
         // Infinite running thread that receives work from queue.

@@ -285,7 +285,7 @@ namespace Common.Services
                 else
                 {
                     _audioPath = defaultAudioPath;
-                    data["Settings"]["audioPath"] = _audioPath.ToString();
+                    data["Settings"]["audioPath"] = _audioPath;
                     _parser.WriteFile(product + ".ini", data);
                 }
 
@@ -1001,7 +1001,6 @@ namespace Common.Services
         {
             try
             {
-                var parser = new FileIniDataParser();
                 var product = ((AssemblyProductAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyProductAttribute), false)).Product;
 
                 var file = product + ".ini";

@@ -257,7 +257,6 @@ namespace Player.Services
                 if (_isBufferReady)
                 { 
                     _outputSound.Dispose();
-                    _outputSound = null;
                     _outputSound = new WaveOut();
                 }
                 else

@@ -979,8 +979,7 @@ namespace Player.ViewModels
             _eventService.GetEvent<EnablePlayerControlsOnDownload>()
                 .Subscribe(OnEnablePlayerControlsOnDownload);
 
-            var domain = AppDomain.CurrentDomain;
-            domain.UnhandledException += ExceptionHandler;
+            AppDomain.CurrentDomain.UnhandledException += ExceptionHandler;
         }
 
         private void ExceptionHandler(object sender, UnhandledExceptionEventArgs e)

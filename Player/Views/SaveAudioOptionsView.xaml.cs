@@ -29,7 +29,7 @@ namespace Player.Views
             {
                 folderBrowserDialog.Description = "Select File Location: ";
                 folderBrowserDialog.SelectedPath = this.storage.GetAudioPath();
-                DialogResult result = folderBrowserDialog.ShowDialog();
+                folderBrowserDialog.ShowDialog();
 
                 if (!string.IsNullOrWhiteSpace(folderBrowserDialog.SelectedPath))
                 {
@@ -41,8 +41,7 @@ namespace Player.Views
 
 		private void Button_OpenFolder(object sender, RoutedEventArgs e)
 		{
-			string audioPathFolder = this.storage.GetAudioPath();
-			Process.Start(audioPathFolder);
+			Process.Start(this.storage.GetAudioPath());
 		}
 
 		private void Button_Close(object sender, RoutedEventArgs e)
