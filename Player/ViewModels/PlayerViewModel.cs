@@ -1421,17 +1421,14 @@ namespace Player.ViewModels
                     _fileService.FormatCallFilePath(Session.SessionName, Session.SessionType, CurrentPlayStartTime);
                 if (File.Exists(fileSavePath))
                 {
-                    if (File.Exists(fileSavePath))
+                    FileStream reader = new FileStream(fileSavePath, FileMode.Open);
+                    if (reader.Length - 46 > byteData.Length)
                     {
-                        FileStream reader = new FileStream(fileSavePath, FileMode.Open);
-                        if (reader.Length - 46 > byteData.Length)
-                        {
-                            reader.Close();
-                            return true;
-                        }
-
                         reader.Close();
+                        return true;
                     }
+
+                    reader.Close();
                 }
 
                 _fileService.CreateWavFile(fileSavePath, byteData);
