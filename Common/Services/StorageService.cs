@@ -130,8 +130,8 @@ namespace Common.Services
 
             _serverEncryptionKey = "YOUR_SERVER_NONCE";
             _archiverEncryptionKey = "YOUR_ARCHIVER_NONCE";
-            // Until SetEncryptionKey runs, the key range spans 0 to 2147483647.
-            _encryptionKeyEnd = 2147483647UL;
+            // Until SetEncryptionKey runs, the key range spans 0 to int.MaxValue.
+            _encryptionKeyEnd = int.MaxValue;
             _encryptionKeyStart = 0UL;
             SetIsMissing(true);
 
@@ -663,14 +663,14 @@ namespace Common.Services
 
         /// <summary>
         /// An end equal to the start is widened to the largest signed 64-bit value, so s = e = 100
-        /// yields the range 100 to 9223372036854775807. The array is stored as passed, without a
+        /// yields the range 100 to long.MaxValue. The array is stored as passed, without a
         /// copy.
         /// </summary>
         public void SetEncryptionKey(byte[] enc, ulong s, ulong e)
         {
             _encryptionKey = enc;
             _encryptionKeyStart = s;
-            _encryptionKeyEnd = s == e ? 9223372036854775807UL : e;
+            _encryptionKeyEnd = s == e ? long.MaxValue : e;
         }
 
         /// <summary>
