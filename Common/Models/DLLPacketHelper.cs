@@ -61,34 +61,34 @@ namespace Common.Models
         {
             IntPtr unmanagedStream = Marshal.AllocHGlobal(packetStream.Length);
             Marshal.Copy(packetStream, 0, unmanagedStream, packetStream.Length);
-            ulong[] bg_timestamp = new ulong[1];
-            int[] decompreserved = new int[1];
-            int[] decompsize = new int[1];
-            ulong[] start = new ulong[1];
-            ulong[] end = new ulong[1];
-            ulong[] fulltimestamp = new ulong[1];
+            ulong[] senderId = new ulong[1];
+            int[] size = new int[1];
+            int[] isEncrypted = new int[1];
+            ulong[] sequenceId = new ulong[1];
+            ulong[] time = new ulong[1];
+            ulong[] sessionId = new ulong[1];
             byte[] bytesOutput = new byte[30000];
             fixed (byte* Bptr = bytesOutput)
-            fixed (ulong* bg_timestamp_ptr = bg_timestamp)
-            fixed (int* decomp_p = decompreserved)
-            fixed (int* decompsize_p = decompsize)
-            fixed (ulong* start_ptr = start)
-            fixed (ulong* end_ptr = end)
-            fixed (ulong* full_timestamp_ptr = fulltimestamp)
+            fixed (ulong* senderIdPtr = senderId)
+            fixed (int* sizePtr = size)
+            fixed (int* isEncryptedPtr = isEncrypted)
+            fixed (ulong* sequenceIdPtr = sequenceId)
+            fixed (ulong* timePtr = time)
+            fixed (ulong* sessionIdPtr = sessionId)
             {
                 PacketHandlerDLL.DecompressAudio(
                     unmanagedStream, Bptr,
-                    full_timestamp_ptr, bg_timestamp_ptr, start_ptr, end_ptr,
-                decomp_p, decompsize_p);
-                if (*decomp_p == -1)
+                    sessionIdPtr, senderIdPtr, sequenceIdPtr, timePtr,
+                sizePtr, isEncryptedPtr);
+                if (*sizePtr == -1)
                 {
                     Marshal.FreeHGlobal(unmanagedStream);
                     return null;
                 }
                 else 
                 {
-                    AudioPacket packet = new AudioPacket(*full_timestamp_ptr, *bg_timestamp_ptr, bytesOutput.Take(*decomp_p).ToArray(),*start_ptr, 
-                                                            *end_ptr,*decompsize_p);
+                    AudioPacket packet = new AudioPacket(*sessionIdPtr, *senderIdPtr, bytesOutput.Take(*sizePtr).ToArray(),*sequenceIdPtr, 
+                                                            *timePtr,*isEncryptedPtr);
                     Marshal.FreeHGlobal(unmanagedStream);
                     return packet;
                 }
