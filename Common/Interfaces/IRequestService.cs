@@ -52,7 +52,7 @@ namespace Common.Interfaces
         /// <summary>
         /// Cancels a report export that is currently in progress.
         /// </summary>
-        void ExecureCancelExportReport();
+        void ExecuteCancelExportReport();
 
         /// <summary>
         /// Send a packet of domain 512 expecting burst ids in response from one session 

@@ -31,7 +31,7 @@ namespace ParameterSelection.Services
             packetHandler = new ResponsePacketHandler();
 
             _eventService.GetEvent<TokenRefreshComplete>().Subscribe(Retry);
-            _eventService.GetEvent<CancelExportReport>().Subscribe(ExecureCancelExportReport);
+            _eventService.GetEvent<CancelExportReport>().Subscribe(ExecuteCancelExportReport);
             log4net.Config.XmlConfigurator.Configure();
         }
 
@@ -183,7 +183,7 @@ namespace ParameterSelection.Services
         }
 
 
-        public void ExecureCancelExportReport()
+        public void ExecuteCancelExportReport()
         {
             CancelExportReportRequestPacket packet = new CancelExportReportRequestPacket();
             packet.SetToken(_storage.GetToken());
