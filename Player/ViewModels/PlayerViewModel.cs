@@ -40,7 +40,7 @@ namespace Player.ViewModels
         #region Fields & Properties
 
         private const  ulong           Inc = 500;
-        public         ulong           _CurrentTime;
+        public         ulong           _currentTime;
         private        int             _playbackVol;
         private        bool            _isLoading;
         public         Burst           _currentBurst;
@@ -414,16 +414,16 @@ namespace Player.ViewModels
 
         public ulong CurrentTime
         {
-            get => _CurrentTime;
+            get => _currentTime;
             set
             {
-                if (_CurrentTime == value)
+                if (_currentTime == value)
                     return;
 
                 CurrentTimeMinusAudioStart = value - AudioStart;
-                if (_CurrentTime != value)
+                if (_currentTime != value)
                 {
-                    SetProperty(ref _CurrentTime, value);
+                    SetProperty(ref _currentTime, value);
                 }
             }
         }
@@ -583,7 +583,7 @@ namespace Player.ViewModels
 
         #endregion
 
-        public int _PlaybackVol
+        public int PlaybackVolume
         {
             get => _playbackVol;
             set
@@ -611,13 +611,13 @@ namespace Player.ViewModels
 
         public bool IsPlayerControlEnabled
         {
-            get => _IsPlayerControlEnabled;
+            get => _isPlayerControlEnabled;
             set
             {
-                if (_IsPlayerControlEnabled == value)
+                if (_isPlayerControlEnabled == value)
                     return;
 
-                SetProperty(ref _IsPlayerControlEnabled, value);
+                SetProperty(ref _isPlayerControlEnabled, value);
             }
         }
 
@@ -648,7 +648,7 @@ namespace Player.ViewModels
         private readonly DispatcherTimer _nextBurstTimer = new DispatcherTimer();
         private readonly DispatcherTimer _currentTimeIncrementor = new DispatcherTimer();
 
-        private bool _IsPlayerControlEnabled = true;
+        private bool _isPlayerControlEnabled = true;
 
         protected IRequestService RequestService;
 
@@ -909,7 +909,7 @@ namespace Player.ViewModels
             IsPaused = true;
             InitializeColors();
             LoaderStyle = null;
-            _PlaybackVol = _storage.GetPlaybackVolume();
+            PlaybackVolume = _storage.GetPlaybackVolume();
 
             XmlConfigurator.Configure();
         }
