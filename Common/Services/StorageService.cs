@@ -57,8 +57,8 @@ namespace Common.Services
         /// <summary>
         /// Fixed at construction and only ever returned by GetServerNonce and GetArchiverNonce.
         /// </summary>
-        private readonly string _serverEncryptionKey;
-        private readonly string _archiverEncryptionKey;
+        private readonly string _serverNonce;
+        private readonly string _archiverNonce;
         private readonly FileIniDataParser _parser;
         private static readonly ILog Logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -128,8 +128,8 @@ namespace Common.Services
 
             _parser = new FileIniDataParser();
 
-            _serverEncryptionKey = "YOUR_SERVER_NONCE";
-            _archiverEncryptionKey = "YOUR_ARCHIVER_NONCE";
+            _serverNonce = "YOUR_SERVER_NONCE";
+            _archiverNonce = "YOUR_ARCHIVER_NONCE";
             // Until SetEncryptionKey runs, the key range spans 0 to int.MaxValue.
             _encryptionKeyEnd = int.MaxValue;
             _encryptionKeyStart = 0UL;
@@ -808,12 +808,12 @@ namespace Common.Services
 
         public string GetServerNonce()
         {
-            return _serverEncryptionKey;
+            return _serverNonce;
         }
 
         public string GetArchiverNonce()
         {
-            return _archiverEncryptionKey;
+            return _archiverNonce;
         }
 
         public ulong GetEncryptionKeyEndTime()
@@ -1034,14 +1034,14 @@ namespace Common.Services
         /// </summary>
         public string GetAudioBinaryPath()
         {
-            var tempPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var logPath = tempPath + "\\audio\\binary\\";
+            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var binaryPath = appDataPath + "\\audio\\binary\\";
 
-            if (Directory.Exists(logPath))
-                return logPath;
+            if (Directory.Exists(binaryPath))
+                return binaryPath;
             Logger.Info("Creating audio\\binary directory");
-            Directory.CreateDirectory(logPath);
-            return logPath;
+            Directory.CreateDirectory(binaryPath);
+            return binaryPath;
         }
 
         /// <summary>
