@@ -175,7 +175,6 @@ namespace Common.Models
         public SessionsRequestPacket() : base(APICommands.GET_ALL_SESSIONS) { }
         public override void SetFieldsCount()
         {
-            m_fields_count = m_fields_count;
         }
     }
 
@@ -184,7 +183,6 @@ namespace Common.Models
         public StatisticsRequest() : base(APICommands.PLAYER_SERVER_STATISTICS) { }
         public override void SetFieldsCount()
         {
-            m_fields_count = m_fields_count;
         }
     }
 
