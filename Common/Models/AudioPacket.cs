@@ -2,14 +2,14 @@ namespace Common.Models
 {
     public class AudioPacket
     {
-        public AudioPacket(ulong session, ulong sender, byte[] decompressedAudio, ulong seqId, ulong t, int enc)
+        public AudioPacket(ulong session, ulong sender, byte[] decompressedAudio, ulong seqId, ulong time, int isEncrypted)
         {
             Audio = decompressedAudio;
             SenderId = sender;
             SessionId = session;
             SequenceId = seqId;
-            Time=t;
-            IsEncrypted = enc == 1;
+            Time=time;
+            IsEncrypted = isEncrypted == 1;
         }
 
         public byte[] Audio { get; set; }

@@ -4,10 +4,10 @@ namespace Common.Models
     {
         public string Lang { get; set; }
         public string Code { get; set; }
-        public Language(string lang, string c)
+        public Language(string lang, string code)
         {
             this.Lang = lang;
-            this.Code = c;
+            this.Code = code;
         }
     }
 }

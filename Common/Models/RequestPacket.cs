@@ -73,9 +73,9 @@ namespace Common.Models
         {
             AddField(FIELDS.FILE, r_filename);
         }        
-        public void SetBurstNote(string n_id)
+        public void SetBurstNote(string note)
         {
-            AddField(FIELDS.BURST_NOTE, n_id);
+            AddField(FIELDS.BURST_NOTE, note);
         }
         public void SetStartTime(ulong s_time)
         {
